@@ -1,0 +1,11 @@
+using IXVEVO.Vision.HW.Devices;
+
+namespace IXVEVO.Vision.HW
+{
+    /// <summary>
+    /// IListDevice
+    /// </summary>
+    public interface IListDevice : IDeviceItem
+    {
+    }
+}
