@@ -123,12 +123,11 @@ namespace IXVEVO.Vision.MgrSol
         {
             logger.Dbg3(800000, "Entering ApplySolutions()");
             isWaiting = false;
-            // result is static and is reused across calls instead of being rebuilt, so each new
-            // run writes over the fields of the previous run's result object.
-            if (result == null)
-            {
-                result = new ExecutionResult();
-            }
+            leftDevices = null;
+            leftSolutions = null;
+            // Each run gets a result of its own; ContinueApplySolutions completes the waiting
+            // run's result.
+            result = new ExecutionResult();
 
             if (!ProcessValidateData(deviceList, solutionJsonData))
             {
@@ -272,6 +271,7 @@ namespace IXVEVO.Vision.MgrSol
                 }
                 catch (Exception e)
                 {
+                    allSolutions = null;
                     ResultItem = logger.Error(900000, "Can't get valid solution json data due to " + e.Message);
                 }
 
@@ -496,19 +496,24 @@ namespace IXVEVO.Vision.MgrSol
                             ((List<ExecutionDetail>)SuccessExecutions).Add(waitDetail);
                         }
                         waitDetail = null;
-                        if (leftSolutions != null && leftSolutions.Count > 0)
+                        // leftSolutions is detached before the run so a new pause inside it can
+                        // build a fresh queue.
+                        IList<SolutionAction> solutions = leftSolutions;
+                        leftSolutions = null;
+                        if (solutions != null && solutions.Count > 0)
                         {
-                            RunSolutionActionsForDevice((IDeviceItem)device, leftSolutions);
+                            RunSolutionActionsForDevice((IDeviceItem)device, solutions);
                         }
                         else
                         {
                             logger.Notify((uint)(700000 + RtnCSolMgr.Code), "SolutionComplete");
                         }
                     }
-                    // leftSolutions is cleared even if the device's queued solutions paused again
-                    // while running, so those newly queued solutions are dropped.
-                    waitDetail = null;
-                    leftSolutions = null;
+                    else
+                    {
+                        waitDetail = null;
+                        leftSolutions = null;
+                    }
                 }
             }
             else
@@ -523,8 +528,7 @@ namespace IXVEVO.Vision.MgrSol
                 waitDetail = null;
             }
 
-            // Queued devices run against the full ranked solution list, which may already have
-            // been shortened in place by an earlier pause.
+            // Queued devices run against the full ranked solution list.
             allSolutions = allSolutions.OrderByDescending(y => y.Rank).ToList();
             devices = leftDevices;
             // leftDevices is detached before the loop so a new pause inside it can build a fresh
@@ -643,14 +647,12 @@ namespace IXVEVO.Vision.MgrSol
 
                     solutionStart = solutionEnd = DateTime.Now;
 
-                    actions = solution.actions;
+                    // Actions with a blank command name are left out, so they neither run nor
+                    // take a slot in the queued actions.
+                    actions = solution.actions.Where(a => a.CommandName != null && a.CommandName.Trim().Length > 0).ToArray();
                     for (int i = 0; i < actions.Length; i++)
                     {
                         ActionList actionItem = actions[i];
-                        if (actionItem.CommandName == null || actionItem.CommandName.Trim().Length == 0)
-                        {
-                            continue;
-                        }
 
                         // The same wait flag also covers the rest of the current solution. The
                         // actions after the pausing one are gathered so the solution can be queued
@@ -666,25 +668,23 @@ namespace IXVEVO.Vision.MgrSol
                                 leftActionTotal = 0;
                                 // The buffer is sized from the first skipped action to the end of
                                 // the array, so if the wait starts at index 2 of 5 actions it
-                                // holds 3 slots, and skipped blank commands leave null slots.
-                                leftActions = new ActionList[solution.actions.Length - i];
+                                // holds 3 slots.
+                                leftActions = new ActionList[actions.Length - i];
                             }
                             else
                             {
                                 leftActionTotal++;
                             }
 
-                            // leftActionTotal is a local reset only when leftActions is null, and
-                            // leftActions is static; a buffer left unfinished by an earlier call
-                            // would be filled from index 0 again here.
+                            // The buffer is always filled to its end within this loop, so it is
+                            // null again before the next pause.
                             leftActions[leftActionTotal] = actionItem;
-                            if (i == solution.actions.Length - 1)
+                            if (i == actions.Length - 1)
                             {
-                                // The solution's own action array is replaced with the remaining
-                                // actions, so the deserialized solution is changed in place and a
-                                // resumed run starts from the first action not yet run.
-                                solution.actions = leftActions;
-                                leftSolutions.Add(solution);
+                                // A copy of the solution holding the remaining actions is queued,
+                                // so a resumed run starts from the first action not yet run and
+                                // the solution stays whole for the later devices.
+                                leftSolutions.Add(new SolutionAction { SolutionID = solution.SolutionID, SolutionName = solution.SolutionName, Rank = solution.Rank, actions = leftActions });
                                 leftActions = null;
                             }
                             continue;

@@ -52,6 +52,11 @@ namespace ApplySolutions
 
             Console.WriteLine("IsSuccess: " + result.IsSuccess);
             Console.WriteLine("ErrorMessage: " + result.ErrorMessage);
+            // A run rejected by the validation records no executions.
+            if (result.SuccessExecutions == null)
+            {
+                return 1;
+            }
             foreach (ExecutionDetail detail in result.SuccessExecutions)
             {
                 Console.WriteLine("Success: " + detail.DeviceInstanceID + ", solution " + detail.SolutionID + ", action " + detail.ActionID + ", " + detail.Commands);

@@ -79,8 +79,33 @@ namespace IXVEVO.Vision.Tests
             ((Device)phone[0]).Type = "Phone";
 
             AssertRejected("Empty device list", manager.ApplySolutions(new DeviceList(), json));
+            AssertRejected("invalid solution json data", manager.ApplySolutions(Devices("i1"), "not json"));
             AssertRejected("Can't find actions for the solution s2", manager.ApplySolutions(Devices("i1"), Json(Sol(2, 1, Act(0, "true"), Act(1, " ")))));
             AssertRejected("Can't apply solutions for the device instance i1 due to invalid the device type Phone", manager.ApplySolutions(phone, json));
+        }
+
+        [Fact]
+        public void MalformedJsonAfterAGoodRunRunsNothing()
+        {
+            SolutionManager manager = new SolutionManager();
+            List<string> results = new List<string>();
+            manager.EventSender.Result += (s, e) => results.Add(e.LogItem.LogMessage);
+            manager.ApplySolutions(Devices("i1"), Json(Sol(1, 1, Act(1, "echo", "c1"))));
+            results.Clear();
+
+            AssertRejected("invalid solution json data", manager.ApplySolutions(Devices("i1"), "not json"));
+            Assert.Empty(results);
+        }
+
+        [Fact]
+        public void EachApplySolutionsReturnsAResultOfItsOwn()
+        {
+            SolutionManager manager = new SolutionManager();
+            ExecutionResult first = manager.ApplySolutions(Devices("i1"), Json(Sol(1, 1, Act(1, "true"))));
+
+            AssertRejected("Empty device list", manager.ApplySolutions(new DeviceList(), Json(Sol(1, 1, Act(1, "true")))));
+            Assert.True(first.IsSuccess);
+            Assert.Equal("i1:1", Ids(first.SuccessExecutions));
         }
 
         [Fact]
@@ -99,6 +124,73 @@ namespace IXVEVO.Vision.Tests
             ExecutionResult result = manager.ContinueApplySolutions(Reply("i2", "Response:OK"));
             Assert.True(result.IsSuccess);
             Assert.Equal("i1:2,i1:1,i2:2,i2:1", Ids(result.SuccessExecutions));
+        }
+
+        [Fact]
+        public void PauseLeavesTheSolutionWholeForTheQueuedDevices()
+        {
+            SolutionManager manager = new SolutionManager();
+            List<string> notes = new List<string>();
+            manager.EventSender.Notify += (s, e) => notes.Add(e.LogItem.LogMessage);
+
+            manager.ApplySolutions(Devices("i1", "i2"), Json(Sol(1, 1, Act(1, "true"), Act(2, "true", "SolutionWaitingUI"), Act(3, "true"))));
+            manager.ContinueApplySolutions(Reply("i1", "Response:OK"));
+            Assert.Equal("SolutionWaitingUI:i2", notes.Last());
+
+            ExecutionResult result = manager.ContinueApplySolutions(Reply("i2", "Response:OK"));
+            Assert.True(result.IsSuccess);
+            Assert.Equal("i1:1,i2:1", Ids(result.SuccessExecutions));
+        }
+
+        [Fact]
+        public void SecondPauseOnTheSameDeviceCanBeAnswered()
+        {
+            SolutionManager manager = new SolutionManager();
+            List<string> results = new List<string>();
+            manager.EventSender.Result += (s, e) => results.Add(e.LogItem.LogMessage);
+
+            manager.ApplySolutions(Devices("i1"), Json(Sol(5, 5, Act(1, "true", "SolutionWaitingUI"), Act(2, "echo", "x")), Sol(1, 1, Act(1, "true", "SolutionWaitingUI"), Act(2, "echo", "y"))));
+            manager.ContinueApplySolutions(Reply("i1", "Response:OK"));
+            ExecutionResult result = manager.ContinueApplySolutions(Reply("i1", "Response:OK"));
+
+            Assert.Equal("x\ny\n", string.Concat(results));
+            Assert.True(result.IsSuccess);
+            Assert.Equal("i1:5,i1:1", Ids(result.SuccessExecutions));
+        }
+
+        [Fact]
+        public void BlankCommandsAreSkippedWithoutBreakingTheQueueOrTheRecord()
+        {
+            SolutionManager manager = new SolutionManager();
+            List<string> results = new List<string>();
+            manager.EventSender.Result += (s, e) => results.Add(e.LogItem.LogMessage);
+
+            manager.ApplySolutions(Devices("i1"), Json(Sol(2, 2, Act(1, "true", "SolutionWaitingUI"), Act(2, "echo", "b"), Act(3, " "), Act(4, "echo", "d")), Sol(1, 1, Act(1, "echo", "c1"), Act(2, ""))));
+            ExecutionResult result = manager.ContinueApplySolutions(Reply("i1", "Response:OK"));
+
+            Assert.Equal("b\nd\nc1\n", string.Concat(results));
+            Assert.True(result.IsSuccess);
+            Assert.Equal("i1:2,i1:1", Ids(result.SuccessExecutions));
+        }
+
+        [Fact]
+        public void NewRunDoesNotResumeAnEarlierRunsQueue()
+        {
+            SolutionManager manager = new SolutionManager();
+            List<string> notes = new List<string>();
+            manager.EventSender.Notify += (s, e) => notes.Add(e.LogItem.LogMessage);
+            string json = Json(Sol(1, 1, Act(1, "true", "SolutionWaitingUI")));
+
+            manager.ApplySolutions(Devices("i1", "i2"), json);
+            manager.ContinueApplySolutions(Reply("i1", ""));
+            manager.ApplySolutions(Devices("i3", "i4"), json);
+            manager.ApplySolutions(Devices("i5"), json);
+            notes.Clear();
+            ExecutionResult result = manager.ContinueApplySolutions(Reply("i5", "Response:OK"));
+
+            Assert.Equal(new[] { "SolutionComplete" }, notes);
+            Assert.True(result.IsSuccess);
+            Assert.Equal("i5:1", Ids(result.SuccessExecutions));
         }
 
         [Fact]
