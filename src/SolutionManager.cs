@@ -125,6 +125,7 @@ namespace IXVEVO.Vision.MgrSol
             isWaiting = false;
             leftDevices = null;
             leftSolutions = null;
+            leftActions = null;
             // Each run gets a result of its own; ContinueApplySolutions completes the waiting
             // run's result.
             result = new ExecutionResult();
@@ -277,14 +278,14 @@ namespace IXVEVO.Vision.MgrSol
 
                 // Deserialization can fail or yield an empty list. The data is rejected unless at
                 // least one solution has a positive SolutionID.
-                if (allSolutions == null || allSolutions.Count == 0 || allSolutions.FirstOrDefault(x => x.SolutionID > 0) == null)
+                if (allSolutions == null || allSolutions.Count == 0 || allSolutions.FirstOrDefault(x => x != null && x.SolutionID > 0) == null)
                 {
                     message = message.Length > 0 ? message : "invalid solution json data";
                     ResultItem = logger.Error(900000, message);
                 }
                 else
                 {
-                    allSolutions = allSolutions.OrderByDescending(y => y.Rank).ToList();
+                    allSolutions = allSolutions.OrderByDescending(y => y?.Rank).ToList();
                     foreach (SolutionAction sol in allSolutions)
                     {
                         // Every solution must have a positive ID and a non-empty action array. The
@@ -360,7 +361,7 @@ namespace IXVEVO.Vision.MgrSol
             {
                 if (_allSuccessList == null)
                 {
-                    _allSuccessList = SuccessExecutions;
+                    _allSuccessList = new List<ExecutionDetail>(SuccessExecutions);
                 }
                 else
                 {
@@ -647,9 +648,9 @@ namespace IXVEVO.Vision.MgrSol
 
                     solutionStart = solutionEnd = DateTime.Now;
 
-                    // Actions with a blank command name are left out, so they neither run nor
-                    // take a slot in the queued actions.
-                    actions = solution.actions.Where(a => a.CommandName != null && a.CommandName.Trim().Length > 0).ToArray();
+                    // Null actions and actions with a blank command name are left out, so they
+                    // neither run nor take a slot in the queued actions.
+                    actions = solution.actions.Where(a => a != null && a.CommandName != null && a.CommandName.Trim().Length > 0).ToArray();
                     for (int i = 0; i < actions.Length; i++)
                     {
                         ActionList actionItem = actions[i];

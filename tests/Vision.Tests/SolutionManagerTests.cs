@@ -104,8 +104,10 @@ namespace IXVEVO.Vision.Tests
             ExecutionResult first = manager.ApplySolutions(Devices("i1"), Json(Sol(1, 1, Act(1, "true"))));
 
             AssertRejected("Empty device list", manager.ApplySolutions(new DeviceList(), Json(Sol(1, 1, Act(1, "true")))));
+            manager.ApplySolutions(Devices("i2"), Json(Sol(1, 1, Act(1, "true"))));
             Assert.True(first.IsSuccess);
             Assert.Equal("i1:1", Ids(first.SuccessExecutions));
+            Assert.Equal("i1:1,i2:1", Ids(manager.AllSuccessList));
         }
 
         [Fact]
@@ -165,7 +167,7 @@ namespace IXVEVO.Vision.Tests
             List<string> results = new List<string>();
             manager.EventSender.Result += (s, e) => results.Add(e.LogItem.LogMessage);
 
-            manager.ApplySolutions(Devices("i1"), Json(Sol(2, 2, Act(1, "true", "SolutionWaitingUI"), Act(2, "echo", "b"), Act(3, " "), Act(4, "echo", "d")), Sol(1, 1, Act(1, "echo", "c1"), Act(2, ""))));
+            manager.ApplySolutions(Devices("i1"), Json(Sol(2, 2, Act(1, "true", "SolutionWaitingUI"), Act(2, "echo", "b"), Act(3, " "), Act(4, "echo", "d")), Sol(1, 1, null, Act(1, "echo", "c1"), Act(2, ""))));
             ExecutionResult result = manager.ContinueApplySolutions(Reply("i1", "Response:OK"));
 
             Assert.Equal("b\nd\nc1\n", string.Concat(results));
