@@ -403,7 +403,7 @@ namespace IXVEVO.Vision.MgrSol
                 result.ErrorMessage = "";
                 // This value is overwritten by returnValue at the end, which holds the same
                 // result.
-                result.IsSuccess = FailedExecutions.Count == 0 || FailedExecutions.FirstOrDefault(y => y.SolutionID > 0 && !y.HasDataError) == null ? true : false;
+                result.IsSuccess = FailedExecutions.Count == 0 || FailedExecutions.FirstOrDefault(y => y.SolutionID > 0 && !y.HasDataError) == null;
                 returnValue = result.IsSuccess;
             }
             else if (FailedExecutions.Count > 0)
@@ -416,7 +416,7 @@ namespace IXVEVO.Vision.MgrSol
 
         internal string GetButtonSelectedFromResponse(string response)
         {
-            logger.Dbg3((uint)(800000 + RtnCSolMgr.Code), "Entering GetButtonSelectedFromResponse()");
+            logger.Dbg3(800000 + RtnCSolMgr.Code, "Entering GetButtonSelectedFromResponse()");
 
             string returnValue = response;
             // Replies like "Response:OK" are reduced to the text after the first colon, so
@@ -469,7 +469,7 @@ namespace IXVEVO.Vision.MgrSol
                     // the failed list, and the device's queued solutions are dropped.
                     if (SuccessExecutions.FirstOrDefault(y => y.SolutionID == waitDetail.SolutionID && y.DeviceInstanceID == instanceID) != null)
                     {
-                        ((List<ExecutionDetail>)SuccessExecutions).Remove(waitDetail);
+                        SuccessExecutions.Remove(waitDetail);
                     }
                     waitDetail.ErrorMessage = msg;
                     waitDetail.ActionEndTime = DateTime.Now;
@@ -477,13 +477,13 @@ namespace IXVEVO.Vision.MgrSol
                     waitDetail.IsWaiting = false;
                     if (FailedExecutions.FirstOrDefault(y => y.SolutionID == waitDetail.SolutionID && y.DeviceInstanceID == instanceID) == null)
                     {
-                        ((List<ExecutionDetail>)FailedExecutions).Add(waitDetail);
+                        FailedExecutions.Add(waitDetail);
                     }
 
                     msg = "";
                     waitDetail = null;
                     leftSolutions = null;
-                    logger.Notify((uint)(700000 + RtnCSolMgr.Code), "SolutionComplete");
+                    logger.Notify(700000 + RtnCSolMgr.Code, "SolutionComplete");
                 }
                 else
                 {
@@ -494,7 +494,7 @@ namespace IXVEVO.Vision.MgrSol
                     {
                         if (SuccessExecutions.FirstOrDefault(y => y.SolutionID == waitDetail.SolutionID && y.DeviceInstanceID == device.DeviceInstanceID) == null)
                         {
-                            ((List<ExecutionDetail>)SuccessExecutions).Add(waitDetail);
+                            SuccessExecutions.Add(waitDetail);
                         }
                         waitDetail = null;
                         // leftSolutions is detached before the run so a new pause inside it can
@@ -503,11 +503,11 @@ namespace IXVEVO.Vision.MgrSol
                         leftSolutions = null;
                         if (solutions != null && solutions.Count > 0)
                         {
-                            RunSolutionActionsForDevice((IDeviceItem)device, solutions);
+                            RunSolutionActionsForDevice(device, solutions);
                         }
                         else
                         {
-                            logger.Notify((uint)(700000 + RtnCSolMgr.Code), "SolutionComplete");
+                            logger.Notify(700000 + RtnCSolMgr.Code, "SolutionComplete");
                         }
                     }
                     else
@@ -524,7 +524,7 @@ namespace IXVEVO.Vision.MgrSol
                 waitDetail.IsWaiting = false;
                 if (SuccessExecutions.FirstOrDefault(y => y.SolutionID == waitDetail.SolutionID && y.DeviceInstanceID == instanceID) == null)
                 {
-                    ((List<ExecutionDetail>)SuccessExecutions).Add(waitDetail);
+                    SuccessExecutions.Add(waitDetail);
                 }
                 waitDetail = null;
             }
@@ -565,7 +565,6 @@ namespace IXVEVO.Vision.MgrSol
         {
             logger.Dbg3(800000, "Entering RunSolutionActionsForDevice()");
             bool isSuccess = false;
-            ExecutionResult actionResult = new ExecutionResult();
             int solutionID = 0;
             DateTime actionStart, actionEnd, solutionStart, solutionEnd;
             int leftActionTotal = 0;
@@ -808,7 +807,7 @@ namespace IXVEVO.Vision.MgrSol
                             ResultItem = logger.Error(900000, message);
                             if (SuccessExecutions.FirstOrDefault(y => y.SolutionID == solutionID && y.DeviceInstanceID == item.DeviceInstanceID) != null)
                             {
-                                ((List<ExecutionDetail>)SuccessExecutions).Remove(execution);
+                                SuccessExecutions.Remove(execution);
                             }
                             execution.ErrorMessage = message;
                             execution.IsWaiting = false;
@@ -829,7 +828,7 @@ namespace IXVEVO.Vision.MgrSol
                             {
                                 if (SuccessExecutions.FirstOrDefault(y => y.SolutionID == solutionID && y.DeviceInstanceID == item.DeviceInstanceID) == null)
                                 {
-                                    ((List<ExecutionDetail>)SuccessExecutions).Add(execution);
+                                    SuccessExecutions.Add(execution);
                                     execution = null;
                                 }
                             }
@@ -837,7 +836,7 @@ namespace IXVEVO.Vision.MgrSol
                     }
                     if (!isWaiting)
                     {
-                        logger.Notify((uint)(700000 + RtnCSolMgr.Code), "SolutionComplete");
+                        logger.Notify(700000 + RtnCSolMgr.Code, "SolutionComplete");
                     }
                 }
             }
