@@ -174,7 +174,7 @@ namespace IXVEVO.Vision.MgrSol
         public ExecutionResult ContinueApplySolutions(JsonRequest inResponse)
         {
             string msg = "";
-            bool isValidationError = true;
+            bool hasWaitingExecution = true;
             logger.Dbg3(800000, "Entering ContinueApplySolutions()");
 
             if (result == null)
@@ -185,25 +185,25 @@ namespace IXVEVO.Vision.MgrSol
             // resumes.
             if (!isWaiting)
             {
-                isValidationError = false;
+                hasWaitingExecution = false;
             }
             else if (waitDetail == null)
             {
                 // invalid situation
-                isValidationError = false;
+                hasWaitingExecution = false;
                 msg = "Can't find waiting solution execution";
                 result.ErrorMessage = msg;
                 result.IsSuccess = false;
             }
             else
             {
-                isValidationError = true;
+                hasWaitingExecution = true;
             }
 
             // The wait flag is cleared before the reply is checked, so a malformed reply still
             // ends the wait and is not handled again on a second call.
             isWaiting = false;
-            if (!isValidationError)
+            if (!hasWaitingExecution)
             {
                 return result;
             }
@@ -244,7 +244,7 @@ namespace IXVEVO.Vision.MgrSol
         /// </returns>
         private bool ProcessValidateData(IDeviceList deviceList, object solutionJsonData)
         {
-            logger.Dbg3(800000, "Entering ChecktDataValidation()");
+            logger.Dbg3(800000, "Entering ProcessValidateData()");
 
             bool isSuccess = true;
             bool hasAction = false;
@@ -567,7 +567,7 @@ namespace IXVEVO.Vision.MgrSol
             bool isSuccess = false;
             int solutionID = 0;
             DateTime actionStart, actionEnd, solutionStart, solutionEnd;
-            int leftActionTotal = 0;
+            int leftActionIndex = 0;
             ExecutionDetail execution = null;
             Actions act = null;
             ActionList[] actions = null;
@@ -665,7 +665,7 @@ namespace IXVEVO.Vision.MgrSol
                             }
                             if (leftActions == null)
                             {
-                                leftActionTotal = 0;
+                                leftActionIndex = 0;
                                 // The buffer is sized from the first skipped action to the end of
                                 // the array, so if the wait starts at index 2 of 5 actions it
                                 // holds 3 slots.
@@ -673,12 +673,12 @@ namespace IXVEVO.Vision.MgrSol
                             }
                             else
                             {
-                                leftActionTotal++;
+                                leftActionIndex++;
                             }
 
                             // The buffer is always filled to its end within this loop, so it is
                             // null again before the next pause.
-                            leftActions[leftActionTotal] = actionItem;
+                            leftActions[leftActionIndex] = actionItem;
                             if (i == actions.Length - 1)
                             {
                                 // A copy of the solution holding the remaining actions is queued,
